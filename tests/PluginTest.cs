@@ -59,6 +59,8 @@ namespace Tests
         public void Dispose()
         {
             Console.SetOut(console);
+            ZNet.instance?.Shutdown(false);
+            ZRoutedRpc.instance?.m_sent.Clear();
             foreach (Knob knob in Tuning.Knobs.Values)
                 knob.Entry.Value = (float)knob.Entry.DefaultValue;
             Cfg.Enabled.Value = true;
