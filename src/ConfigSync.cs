@@ -28,10 +28,10 @@ namespace SetUpSkills
         private const int Format = 1; // bump when the package layout changes
 
         /// <summary>
-        /// ZNet can wake more than once in a session, so this flag keeps the RPC from being
-        /// registered twice.
+        /// ZNet can wake more than once in a session, and each new session brings a new routed
+        /// RPC, so this keeps the instance the RPC is registered on: once on each, never twice.
         /// </summary>
-        private static bool registered;
+        private static ZRoutedRpc registered;
         private static FileSystemWatcher watcher;
         private static volatile bool reloadRequested;
         private static ConfigFile config;
@@ -39,7 +39,7 @@ namespace SetUpSkills
         // ------------------------------------------------------------------
         public static void ZNet_Awake_Postfix()
         {
-            if (registered)
+            if (registered != null && registered == ZRoutedRpc.instance)
                 return;
 
             ZRoutedRpc rpc = ZRoutedRpc.instance;
@@ -49,7 +49,7 @@ namespace SetUpSkills
             }
 
             rpc.Register<ZPackage>(RpcName, OnReceive);
-            registered = true;
+            registered = rpc;
             BepInExPlugin.Dbgl("Registered the config sync RPC.");
         }
 

@@ -20,9 +20,8 @@ public class ZNet
     public void Awake()
     {
         instance = this;
-        // ZNet may wake more than once; the routed RPC and what is registered on it stay.
-        if (ZRoutedRpc.instance == null)
-            ZRoutedRpc.instance = new ZRoutedRpc();
+        // Each session has its own routed RPC, with nothing registered on it yet.
+        ZRoutedRpc.instance = new ZRoutedRpc();
     }
 
     public bool IsServer()

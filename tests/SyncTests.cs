@@ -97,6 +97,10 @@ namespace Tests
             Assert.Equal(file, File.ReadAllText(Plugin.Config.ConfigFilePath));
             ZNet.instance.Shutdown(false);
             Assert.Equal(10f, Lines()["Jump force"], 4);
+
+            // Joining again in the same run takes the server's values again.
+            Receive(sent.Package);
+            Assert.Equal(15f, Lines()["Jump force"], 4);
         }
 
         [Fact]
