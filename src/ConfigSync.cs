@@ -136,7 +136,7 @@ namespace SetUpSkills
             int count = Tuning.Knobs.Count + 1; // +1 for the master switch
             pkg.Write(count);
 
-            pkg.Write("General.Enabled");
+            pkg.Write(Tuning.EnabledKey);
             // The bool travels as a float, 1 or 0, so that every pair has the same layout.
             pkg.Write(Cfg.Enabled.Value ? 1f : 0f);
 
