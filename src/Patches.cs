@@ -320,7 +320,7 @@ public static class Patches
 	{
 		int ok = 0;
 		int failed = 0;
-		System.Type itemData = typeof(ItemDrop.ItemData);
+		Type itemData = typeof(ItemDrop.ItemData);
 		// An empty array matches only the parameterless overload. Null, used further down, looks
 		// the method up by name alone.
 		Type[] none = new Type[0];
@@ -394,7 +394,7 @@ public static class Patches
 		// Each target is isolated, so one failure never stops the remaining installs.
 		try
 		{
-			System.Reflection.MethodBase target = args == null
+			MethodBase target = args == null
 				? AccessTools.Method(type, methodName)
 				: AccessTools.Method(type, methodName, args);
 			// A missing target is counted and logged instead of thrown.
